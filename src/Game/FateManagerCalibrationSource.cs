@@ -38,7 +38,7 @@ public sealed class FateManagerCalibrationSource : ICalibrationSource
     }
 
     /// <summary>
-    /// True only when a current fate exists, its state is Ended, and both start epoch and duration
+    /// True only when a current fate exists, its state is Running, and both start epoch and duration
     /// are positive.
     /// </summary>
     private static unsafe bool TryReadActiveFete()
@@ -53,7 +53,7 @@ public sealed class FateManagerCalibrationSource : ICalibrationSource
         {
             return false;
         }
-        if (f->State != FateState.Ended)
+        if (f->State != FateState.Running)
         {
             return false;
         }

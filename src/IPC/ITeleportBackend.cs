@@ -5,10 +5,15 @@ using ECommons.Reflection;
 
 namespace FeteTimer.IPC;
 
+/// <summary>
+/// Teleport backend for the one-click travel action.
+/// </summary>
 public interface ITeleportBackend
 {
     string Name { get; }
     bool Installed { get; }
+
+    /// <summary>Teleport toward the Firmament. Best-effort; returns false if unavailable.</summary>
     bool TryTeleportToFirmament();
 }
 
