@@ -207,7 +207,7 @@ namespace Dalamud.Bindings.ImGui
             cell = 0;
         }
 
-        internal static string Hex(Vector4 c)
+        private static string Hex(Vector4 c)
             => "#" + string.Concat(new[] { c.X, c.Y, c.Z, c.W }.Select(f => ((int)MathF.Round(f * 255)).ToString("X2")));
 
         private static Vector4 ParseHex(string hex)
@@ -321,9 +321,13 @@ namespace Dalamud.Interface.Windowing
         }
     }
 
-    public sealed class WindowSystem(string imNamespace)
+    public sealed class WindowSystem
     {
         private readonly List<Window> windows = new();
+
+        public WindowSystem(string imNamespace)
+        {
+        }
 
         public void AddWindow(Window window) => this.windows.Add(window);
 

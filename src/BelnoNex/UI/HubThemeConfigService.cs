@@ -35,7 +35,7 @@ public sealed class HubThemeConfigService
         }
         catch (Exception ex)
         {
-            warn($"Theme file {this.Path_} is unreadable; using the shipped theme.", ex);
+            warn($"Theme file {this.Path_} is unreadable, so the shipped theme is used", ex);
             this.Current = new();
         }
     }
