@@ -41,11 +41,7 @@ public sealed class DevTelemetry : IDisposable
     /// </summary>
     public void Log(string line)
     {
-        if (!this.On) return;
-        var target = this.url();
-        var body = $"[{this.pluginName}] {line}";
-        lock (this.sendLock)
-            this.lastSend = this.lastSend.ContinueWith(_ => this.PostAsync(target, body), TaskScheduler.Default).Unwrap();
+        if (this.On) this.Queue(line);
     }
 
     /// <summary>
@@ -56,7 +52,7 @@ public sealed class DevTelemetry : IDisposable
     {
         if (!this.On || Environment.TickCount64 - this.lastSnapshotTick < intervalMs) return;
         this.lastSnapshotTick = Environment.TickCount64;
-        this.Log(build());
+        this.Queue(build());
     }
 
     /// <summary>Stops all sending: queued lines are dropped and a send in flight is cancelled.</summary>
@@ -64,6 +60,15 @@ public sealed class DevTelemetry : IDisposable
     {
         this.stop.Cancel();
         this.http.Dispose();
+    }
+
+    /// <summary>Queues the tagged line behind the last send, to the URL in force now.</summary>
+    private void Queue(string line)
+    {
+        var target = this.url();
+        var body = $"[{this.pluginName}] {line}";
+        lock (this.sendLock)
+            this.lastSend = this.lastSend.ContinueWith(_ => this.PostAsync(target, body), TaskScheduler.Default).Unwrap();
     }
 
     /// <summary>Posts one line; a failure goes to the error callback, never to the caller.</summary>
