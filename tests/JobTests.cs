@@ -62,7 +62,7 @@ public class JobTests
         s.Run("addon _ToDoList Firmament|soon", "zone 886");
         Assert.Empty(Plugin.C.Calibrations);
 
-        s.Run("addon _ToDoList Firmament|0h 10m 0s", "wait 3.1");
+        s.Run("addon _ToDoList Firmament|Defeat 3 dragons|0h 10m 0s", "wait 3.1");
         var first = Plugin.C.Calibrations[73].NextFeteUtc;
         Assert.InRange(first - DateTime.UtcNow, TimeSpan.FromSeconds(595), TimeSpan.FromSeconds(600));
         Assert.Contains("\"WorldName\": \"Adamantoise\"", File.ReadAllText(Path.Combine(s.Folder, "pluginConfigs", "FeteTimer.json")));

@@ -54,8 +54,9 @@ public sealed class ToDoListCalibrationSource : ICalibrationSource
         return found;
     }
 
-    // Matches number + unit tokens such as "4d 11h 49m 14s", "0h 2m 34s", "0h 33s".
-    private static readonly Regex TokenRegex = new(@"(\d+)\s*([dhms])", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+    // Matches number + unit tokens such as "4d 11h 49m 14s", "0h 2m 34s", "0h 33s"; a unit letter
+    // that runs on into a word ("3 dragons") is no unit.
+    private static readonly Regex TokenRegex = new(@"(\d+)\s*([dhms])(?!\p{L})", RegexOptions.IgnoreCase | RegexOptions.Compiled);
 
     public bool TryGetNextFeteUtc(DateTime nowUtc, out DateTime nextFeteUtc, out CalibrationConfidence confidence)
     {
