@@ -20,7 +20,7 @@ public interface ITeleportBackend
 public class TeleporterTeleportBackend : ITeleportBackend
 {
     private bool available;
-    private long timeSinceLastCheck;
+    private long lastCheckTick;
 
     private ICallGateSubscriber<bool>? isInitialized;
     private ICallGateSubscriber<uint, byte, bool>? teleport;
@@ -46,10 +46,10 @@ public class TeleporterTeleportBackend : ITeleportBackend
         {
             // Example: after a check at tick 10000, any call before tick 15000 returns the cached
             // result without calling IPC.
-            if (this.timeSinceLastCheck + 5000 > Environment.TickCount64)
+            if (this.lastCheckTick + 5000 > Environment.TickCount64)
                 return this.available;
 
-            this.timeSinceLastCheck = Environment.TickCount64;
+            this.lastCheckTick = Environment.TickCount64;
             // If subscribing failed in the constructor, the backend reports not installed.
             if (this.isInitialized is null) { this.available = false; return this.available; }
             try
@@ -71,8 +71,8 @@ public class TeleporterTeleportBackend : ITeleportBackend
     {
         try
         {
-            // AetheryteId 70 = Firmament, SubIndex 0.
-            return this.teleport?.InvokeFunc(70, 0) ?? false;
+            // The Foundation aetheryte, SubIndex 0.
+            return this.teleport?.InvokeFunc(Game.FirmamentZone.FoundationAetheryteId, 0) ?? false;
         }
         catch (Exception e)
         {
