@@ -41,7 +41,7 @@ public class MainWindow : Window, IDisposable
     private void DrawHeader()
     {
         var currentWorld = FeteScheduler.CurrentWorldName;
-        var nextLabel = FeteScheduler.CurrentPhase;
+        var phase = FeteScheduler.CurrentPhase;
         var nextFete = FeteScheduler.NextFeteUtc;
 
         // World line
@@ -53,9 +53,9 @@ public class MainWindow : Window, IDisposable
         // and a value. Otherwise the hint depends on whether the phase is Expired, or on the
         // fallback for anything else.
         var nextFeteText = FeteScheduler.InProgress ? Strings.InProgress :
-            nextLabel == SchedulePhase.CountingDown && nextFete.HasValue
+            phase == SchedulePhase.CountingDown && nextFete.HasValue
                 ? SchedulePredictor.FormatCountdown(nextFete.Value - DateTime.UtcNow)
-                : nextLabel == SchedulePhase.Expired ? Strings.ExpiredHint : Strings.CalibrateHint;
+                : phase == SchedulePhase.Expired ? Strings.ExpiredHint : Strings.CalibrateHint;
         ImGui.TextUnformatted($"| {Strings.NextFeteLabel}: {nextFeteText}");
     }
 
