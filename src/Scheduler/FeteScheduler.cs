@@ -55,7 +55,7 @@ internal static class FeteScheduler
             CurrentWorldName = world.Value.Name.ExtractText();
         }
 
-        var inZone = FirmamentZone.IsInFirmament((ushort)Plugin.ClientState.TerritoryType);
+        var inZone = FirmamentZone.IsInFirmament(Plugin.ClientState.TerritoryType);
 
         if (!inZone)
         {
@@ -100,7 +100,7 @@ internal static class FeteScheduler
         else
         {
             Plugin.Logger.Debug($"FeteTimer: calibration attempt for {worldName} ({worldId}) found no source");
-            Plugin.Telemetry?.Log($"calibration attempt: no source");
+            Plugin.Telemetry?.Log("calibration attempt: no source");
         }
     }
 
