@@ -65,14 +65,12 @@ public static class SchedulePredictor
         if (remaining.TotalHours >= 1)
         {
             int hours = (int)remaining.TotalHours;
-            int minutes = remaining.Minutes;
-            return $"{hours}h {minutes}m";
+            return $"{hours}h {remaining.Minutes}m";
         }
         if (remaining.TotalMinutes >= 1)
         {
             int minutes = (int)remaining.TotalMinutes;
-            int seconds = remaining.Seconds;
-            return $"{minutes}m {seconds}s";
+            return $"{minutes}m {remaining.Seconds}s";
         }
         return $"{remaining.Seconds}s";
     }
