@@ -52,7 +52,7 @@ public class ThemeTests
         var other = new HubThemeConfigService(Path.Combine(folder.FullName, "PluginB"), (_, _) => { });
         Assert.Equal(9f, other.Current.StyleOverrides["framerounding"].Float);
 
-        File.WriteAllText(other.Path_, "{ not json");
+        File.WriteAllText(other.FilePath, "{ not json");
         Exception? warned = null;
         var broken = new HubThemeConfigService(Path.Combine(folder.FullName, "PluginA"), (_, ex) => warned = ex);
         Assert.NotNull(warned);

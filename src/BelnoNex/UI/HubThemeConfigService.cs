@@ -25,28 +25,28 @@ public sealed class HubThemeConfigService
     /// </summary>
     public HubThemeConfigService(string pluginConfigDirectory, Action<string, Exception> warn)
     {
-        this.Path_ = Path.Combine(
+        this.FilePath = Path.Combine(
             Path.GetDirectoryName(Path.TrimEndingDirectorySeparator(pluginConfigDirectory))!, "HubTheme.json");
         try
         {
-            this.Current = File.Exists(this.Path_)
-                ? JsonSerializer.Deserialize<HubThemeConfig>(File.ReadAllText(this.Path_), JsonOptions) ?? new()
+            this.Current = File.Exists(this.FilePath)
+                ? JsonSerializer.Deserialize<HubThemeConfig>(File.ReadAllText(this.FilePath), JsonOptions) ?? new()
                 : new();
         }
         catch (Exception ex)
         {
-            warn($"Theme file {this.Path_} is unreadable, so the shipped theme is used", ex);
+            warn($"Theme file {this.FilePath} is unreadable, so the shipped theme is used", ex);
             this.Current = new();
         }
     }
 
     /// <summary>The theme file's path, shown by the editor.</summary>
-    public string Path_ { get; }
+    public string FilePath { get; }
 
     /// <summary>The theme in force.</summary>
     public HubThemeConfig Current { get; }
 
-    public void Save() => File.WriteAllText(this.Path_, JsonSerializer.Serialize(this.Current, JsonOptions));
+    public void Save() => File.WriteAllText(this.FilePath, JsonSerializer.Serialize(this.Current, JsonOptions));
 
     /// <summary>Overrides a colour; it wins over a palette entry of the same key.</summary>
     public void SetColor(string key, Vector4 value) => this.Set(key, new HubStyleOverride { Color = HubStyle.ToHex(value) });

@@ -50,7 +50,7 @@ public static class HubThemeEditor
         }
 
         ImGui.SameLine();
-        ImGui.TextColored(HubStyle.Faint, $"{config.Current.StyleOverrides.Count + config.Current.Palette.Count} override(s) · {config.Path_}");
+        ImGui.TextColored(HubStyle.Faint, $"{config.Current.StyleOverrides.Count + config.Current.Palette.Count} override(s) · {config.FilePath}");
 
         return changed;
     }
